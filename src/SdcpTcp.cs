@@ -11,6 +11,8 @@ namespace MonitorNetwork
         private int portTarget;
 
         private TcpClient client;
+        private byte[] receivedBuffer;  // the reply read so far
+        private int receivedSize;
 
         private const int RECIVE_TIME_OUT = 10000;
         private const int SEND_TIME_OUT = 5000;
@@ -146,7 +148,8 @@ namespace MonitorNetwork
             {
                 byte[] tempbuffer = new byte[packet.maxSize];
                 NetworkStream stream = this.client.GetStream();
-                stream.Read(tempbuffer, 0, packet.maxSize);
+                receivedSize = stream.Read(tempbuffer, 0, packet.maxSize);
+                receivedBuffer = tempbuffer;
                 packet.packet = tempbuffer;
             }
             catch (Exception ex)
@@ -163,7 +166,8 @@ namespace MonitorNetwork
             {
                 byte[] tempbuffer = new byte[packet.maxSize];
                 NetworkStream stream = this.client.GetStream();
-                stream.Read(tempbuffer, 0, packet.maxSize);
+                receivedSize = stream.Read(tempbuffer, 0, packet.maxSize);
+                receivedBuffer = tempbuffer;
                 packet.packetV4 = tempbuffer;
             }
             catch (Exception ex)
@@ -182,8 +186,10 @@ namespace MonitorNetwork
                 {
                     NetworkStream stream = this.client.GetStream();
                     Byte[] tempbuffer = new Byte[packet.maxSize];
-                    int recvSize = stream.Read(tempbuffer, 0, packet.maxSize);
-                    Array.Copy(tempbuffer, 0, packet.packet, packet.packet.Length, recvSize);
+                    int recvSize = stream.Read(tempbuffer, 0, packet.maxSize - receivedSize);
+                    Array.Copy(tempbuffer, 0, receivedBuffer, receivedSize, recvSize);
+                    receivedSize += recvSize;
+                    packet.packet = receivedBuffer;
                 }
                 catch (Exception ex)
                 {
@@ -205,8 +211,10 @@ namespace MonitorNetwork
                 {
                     NetworkStream stream = this.client.GetStream();
                     Byte[] tempbuffer = new Byte[packet.maxSize];
-                    int recvSize = stream.Read(tempbuffer, 0, packet.maxSize);
-                    Array.Copy(tempbuffer, 0, packet.packetV4, packet.packetV4.Length, recvSize);
+                    int recvSize = stream.Read(tempbuffer, 0, packet.maxSize - receivedSize);
+                    Array.Copy(tempbuffer, 0, receivedBuffer, receivedSize, recvSize);
+                    receivedSize += recvSize;
+                    packet.packetV4 = receivedBuffer;
                 }
                 catch (Exception ex)
                 {

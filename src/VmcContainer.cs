@@ -44,9 +44,7 @@ namespace MonitorNetwork
         }
         private string dataToString()
         {
-            // Decodes the whole buffer, not just length bytes, so trailing stale bytes can reach
-            // parse.
-            return (Encoding.ASCII.GetString(data));
+            return (Encoding.ASCII.GetString(data, 0, length));
         }
         
         // commandをセットする。

@@ -1710,6 +1710,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_EXECUTION);
+            length = 2;
             return;
         }
 
@@ -1717,6 +1718,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_SELECT);
+            length = 2;
             return;
         }
 
@@ -1724,6 +1726,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USER_LUT_FILE_REGISTER);
+            length = 2;
             return;
         }
 
@@ -1731,6 +1734,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_FILE_DELETE);
+            length = 2;
             return;
         }
 
@@ -1738,6 +1742,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_COLOR_GAMUT_SELECT);
+            length = 2;
             return;
         }
 
@@ -1746,6 +1751,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_ASC_ALL_PARAMETER);
+            length = 2;
             return;
         }
 
@@ -1753,6 +1759,7 @@ namespace MonitorNetwork
         {
             data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
             data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_ASC_CDL_PROCESS);
+            length = 2;
             return;
         }
 

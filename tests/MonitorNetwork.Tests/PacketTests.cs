@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using MonitorNetwork;
 using Xunit;
@@ -67,6 +69,29 @@ namespace MonitorNetwork.Tests
         }
 
         [Fact]
+        public void ParseGivesOnlyTheFieldsOfTheReply()
+        {
+            SdcpPacket pk = vmcPacket("STATget", "A_NAME_LONGER_THAN_THE_REPLY");
+            pk.packet = received(pk, 3, "STATget BRIGHTNESS 10");
+
+            string[] fields;
+            Assert.Equal(3, pk.createVmcContainer().parse(out fields));
+            Assert.Equal(new[] { "STATget", "BRIGHTNESS", "10" }, fields);
+        }
+
+        [Fact]
+        public void VmsPacketCarriesColorCustomizingBytes()
+        {
+            SdcpPacket pk = new SdcpPacket();
+            pk.setupVms();
+            pk.clearContainer();
+            pk.createVmsContainer().colorCustomizingUserLutSelect();
+
+            Assert.Equal(15, pk.length);
+            Assert.Equal(new byte[] { 0x34, 0x22 }, pk.packet[13..]);
+        }
+
+        [Fact]
         public void VmaBuildersWriteValuesHighByteFirst()
         {
             SdcpPacket pk = new SdcpPacket();
@@ -97,6 +122,38 @@ namespace MonitorNetwork.Tests
             int x, y, Y;
             container.jigGetProbeOffset(out x, out y, out Y);
             Assert.Equal((-27, 10, -32768), (x, y, Y));
+        }
+
+        [Fact]
+        public void ReReadAppendsTheRestOfTheReply()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 53484);
+            server.Start();
+            try
+            {
+                SdcpTcp tcp = new SdcpTcp();
+                Assert.True(tcp.openTarget("127.0.0.1"));
+                using (TcpClient peer = server.AcceptTcpClient())
+                {
+                    foreach (byte version in new byte[] { 3, 4 })
+                    {
+                        SdcpPacket pk = new SdcpPacket();
+                        byte[] whole = received(pk, version, "STATget BRIGHTNESS 10")[..(13 + 21)];
+
+                        peer.GetStream().Write(whole, 0, 16);
+                        Assert.True(version == 3 ? tcp.receivePacket(pk) : tcp.receivePacketV4(pk));
+                        peer.GetStream().Write(whole, 16, whole.Length - 16);
+                        Assert.True(version == 3 ? tcp.receivePacket(pk, true) : tcp.receivePacketV4(pk, true));
+
+                        Assert.Equal(whole, version == 3 ? pk.packet : pk.packetV4);
+                    }
+                }
+                tcp.closeTarget();
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }
