@@ -246,12 +246,15 @@ namespace MonitorNetwork
                 {
                     this.socket.Shutdown(SocketShutdown.Both);
                     Thread.Sleep(300);
-                    this.socket.Close();
                 }
                 catch(Exception ex)
 		        {
 				    Console.WriteLine(ex.Message);			
 		        }
+                finally
+                {
+                    this.socket.Close();
+                }
 
 	        }
             this.socket = null;

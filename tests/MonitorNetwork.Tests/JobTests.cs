@@ -168,6 +168,10 @@ namespace MonitorNetwork.Tests
                 monitor.stop();
                 sdap.close();
             }
+
+            SdapUdp again = new SdapUdp();
+            Assert.True(again.open());
+            again.close();
         }
     }
 }
