@@ -157,7 +157,7 @@ namespace MonitorNetwork
                 Console.WriteLine(ex.Message);
                 return false;
             }
-            return true;
+            return receivedSize >= packet.length;
         }
         // target_to_host
         public bool receivePacketV4(SdcpPacket packet)  
@@ -175,7 +175,7 @@ namespace MonitorNetwork
                 Console.WriteLine(ex.Message);
                 return false;
             }
-            return true;
+            return receivedSize >= packet.lengthV4;
         }
 
         public bool receivePacket(SdcpPacket packet, bool reRead)
@@ -196,7 +196,7 @@ namespace MonitorNetwork
                     Console.WriteLine(ex.Message);
                     return false;
                 }
-                return true;
+                return receivedSize >= packet.length;
             }
             else
             {
@@ -221,7 +221,7 @@ namespace MonitorNetwork
                     Console.WriteLine(ex.Message);
                     return false;
                 }
-                return true;
+                return receivedSize >= packet.lengthV4;
             }
             else
             {

@@ -117,9 +117,14 @@ namespace MonitorNetwork
                 1);    //ブロードキャストを許可する場合は1
 
             // ブロードキャストの送信しソケットをクローズ
-            s.SendTo(sdcpPacket.packet, sendEP);
-            // The socket is not closed if SendTo throws.
-            s.Close();
+            try
+            {
+                s.SendTo(sdcpPacket.packet, sendEP);
+            }
+            finally
+            {
+                s.Close();
+            }
         }
 
 
@@ -128,34 +133,37 @@ namespace MonitorNetwork
         /// </summary>
         public string getSTATgetMessage(string command, ref SdcpTcp sdcpTcp, ref SdcpPacket sdcpPacket)
         {
-            VmcContainer smc;
-            smc = sendCommand(VMC_CMM_GET, command, ref sdcpTcp, ref sdcpPacket);
-
-            if (smc == null) return (null);
-            // Byte 12 holds the payload length, so a packet shorter than 13 bytes has no length to
-            // read.
-            if (sdcpPacket.packet.Length < 13)
+            lock (sync_vmc_object)
             {
-                return (null);
-            }
-            // Only one header byte is read, so the copied payload is at most 255 bytes.
-            int num = sdcpPacket.packet[12];
-            byte[] ba = new byte[num];
-            Array.Copy(sdcpPacket.data, ba, num);
-            string str;
+                VmcContainer smc;
+                smc = sendCommand(VMC_CMM_GET, command, ref sdcpTcp, ref sdcpPacket);
 
-            // A two-byte payload is treated as carrying no message.
-            if (2 == num)
-            {
-                str = null;
-            }
-            else
-            {
-                str = Encoding.ASCII.GetString(ba);
-            }
+                if (smc == null) return (null);
+                // Byte 12 holds the payload length, so a packet shorter than 13 bytes has no length to
+                // read.
+                if (sdcpPacket.packet.Length < 13)
+                {
+                    return (null);
+                }
+                // Only one header byte is read, so the copied payload is at most 255 bytes.
+                int num = sdcpPacket.packet[12];
+                byte[] ba = new byte[num];
+                Array.Copy(sdcpPacket.data, ba, num);
+                string str;
+
+                // A two-byte payload is treated as carrying no message.
+                if (2 == num)
+                {
+                    str = null;
+                }
+                else
+                {
+                    str = Encoding.ASCII.GetString(ba);
+                }
 
 
-            return (str);
+                return (str);
+            }
         }
 
         /// <summary>
@@ -166,37 +174,40 @@ namespace MonitorNetwork
         {
             while (is_get_continue)
             {
-                string num_str = "";
-                string str;
-                VmcContainer smc;
-                smc = sendCommand(VMC_CMM_GET, command, ref sdcpTcp, ref sdcpPacket);
+                lock (sync_vmc_object)
+                {
+                    string num_str = "";
+                    string str;
+                    VmcContainer smc;
+                    smc = sendCommand(VMC_CMM_GET, command, ref sdcpTcp, ref sdcpPacket);
 
-                if (smc == null) return (-1);
-                if (sdcpPacket.packet.Length < 13)
-                {
-                    return (-1);
-                }
-                int num = sdcpPacket.packet[12];
-                byte[] ba = new byte[num];
-                Array.Copy(sdcpPacket.data, ba, num);
-
-                // A two-byte payload or a non-numeric third field leads to another request with no
-                // delay.
-                if (2 == num)
-                {
-                }
-                else
-                {
-                    str = Encoding.ASCII.GetString(ba);
-                    string[] split_data = str.Split(' ');
-                    if (split_data.Length >= 3)
+                    if (smc == null) return (-1);
+                    if (sdcpPacket.packet.Length < 13)
                     {
-                        num_str = split_data[2];
-                        int tmp;
+                        return (-1);
+                    }
+                    int num = sdcpPacket.packet[12];
+                    byte[] ba = new byte[num];
+                    Array.Copy(sdcpPacket.data, ba, num);
 
-                        if (int.TryParse(num_str, out tmp))
+                    // A two-byte payload or a non-numeric third field leads to another request with no
+                    // delay.
+                    if (2 == num)
+                    {
+                    }
+                    else
+                    {
+                        str = Encoding.ASCII.GetString(ba);
+                        string[] split_data = str.Split(' ');
+                        if (split_data.Length >= 3)
                         {
-                            return (int.Parse(num_str));
+                            num_str = split_data[2];
+                            int tmp;
+
+                            if (int.TryParse(num_str, out tmp))
+                            {
+                                return (int.Parse(num_str));
+                            }
                         }
                     }
                 }

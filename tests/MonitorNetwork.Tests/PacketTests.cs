@@ -125,7 +125,7 @@ namespace MonitorNetwork.Tests
         }
 
         [Fact]
-        public void ReReadAppendsTheRestOfTheReply()
+        public void APartReplyFailsUntilReReadAppendsTheRest()
         {
             TcpListener server = new TcpListener(IPAddress.Loopback, 53484);
             server.Start();
@@ -141,7 +141,7 @@ namespace MonitorNetwork.Tests
                         byte[] whole = received(pk, version, "STATget BRIGHTNESS 10")[..(13 + 21)];
 
                         peer.GetStream().Write(whole, 0, 16);
-                        Assert.True(version == 3 ? tcp.receivePacket(pk) : tcp.receivePacketV4(pk));
+                        Assert.False(version == 3 ? tcp.receivePacket(pk) : tcp.receivePacketV4(pk));
                         peer.GetStream().Write(whole, 16, whole.Length - 16);
                         Assert.True(version == 3 ? tcp.receivePacket(pk, true) : tcp.receivePacketV4(pk, true));
 
