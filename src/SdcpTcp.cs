@@ -50,8 +50,7 @@ namespace MonitorNetwork
             try
             {
                 this.client = new TcpClient(this.host, this.portTarget);
-                this.client.LingerState.Enabled = true;
-                this.client.LingerState.LingerTime = 0;
+                this.client.LingerState = new LingerOption(true, 0);
                 return true;
             }
             catch (Exception ex)
