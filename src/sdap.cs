@@ -86,12 +86,12 @@ namespace MonitorNetwork
         
         public bool isHeaderOk()
         {
-            return (this.packet[0] == 'D' && packet[1] == 'A') ? true : false;
+            return (this.packet[INDEX_HEADER] == 'D' && packet[INDEX_HEADER + 1] == 'A') ? true : false;
         }
         public bool isCommunityOk()
         {
-            return (this.packet[4] == 'S' && packet[5] == 'O' &&
-                    this.packet[6] == 'N' && packet[7] == 'Y') ? true : false;
+            return (this.packet[INDEX_COMMUNITY] == 'S' && packet[INDEX_COMMUNITY + 1] == 'O' &&
+                    this.packet[INDEX_COMMUNITY + 2] == 'N' && packet[INDEX_COMMUNITY + 3] == 'Y') ? true : false;
         }
         public bool isPeerToPeer()
         {
@@ -99,10 +99,10 @@ namespace MonitorNetwork
         }
 
         public byte version {
-            get { return this.packet[2]; }
+            get { return this.packet[INDEX_VERSION]; }
         }
         public byte category {
-            get { return this.packet[3]; }
+            get { return this.packet[INDEX_CATEGORY]; }
         }
         public string productName {
             get
