@@ -48,7 +48,7 @@ namespace MonitorNetwork
                 sdcpPacket.setupVmcPacketHeader();
                 sdcpPacket.clearContainer();
                 container.setCommand(category, cmd);
-                send = sdcpTcp.sendPacket((SdcpPacket)sdcpPacket);
+                send = sdcpTcp.sendPacket(sdcpPacket);
                 // Receive is only attempted after a successful send, so a send failure never
                 // blocks on a read.
                 if (send) receive = sdcpTcp.receivePacket(sdcpPacket);
@@ -67,7 +67,7 @@ namespace MonitorNetwork
                 sdcpPacket.setupVmcPacketHeader();
                 sdcpPacket.clearContainer();
                 container.setCommand(category, cmd, cmd2);
-                send = sdcpTcp.sendPacket((SdcpPacket)sdcpPacket);
+                send = sdcpTcp.sendPacket(sdcpPacket);
                 if (send) receive = sdcpTcp.receivePacket(sdcpPacket);
             }
             if (!send || !receive) return (null);
@@ -84,7 +84,7 @@ namespace MonitorNetwork
                 sdcpPacket.setupVmcPacketHeader();
                 sdcpPacket.clearContainer();
                 container.setCommand(category, cmd, cmd2, cmd3);
-                send = sdcpTcp.sendPacket((SdcpPacket)sdcpPacket);
+                send = sdcpTcp.sendPacket(sdcpPacket);
                 if (send) receive = sdcpTcp.receivePacket(sdcpPacket);
             }
             if (!send || !receive) return (null);

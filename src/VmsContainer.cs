@@ -1657,7 +1657,7 @@ namespace MonitorNetwork
         public void informationGetMonitorNetworkSwitch()
         {
             // Sense request: 0x18 | 0x80 = 0x98.
-            data[0] = (CMD_INFORMATION | 0x80);
+            data[0] = CMD_INFORMATION | 0x80;
             data[1] = CMD_INFORMATION_NETWORK_SWITCH;
             length = 2;
         }
@@ -1665,15 +1665,15 @@ namespace MonitorNetwork
         public void universalFunctionCommonQuadviewModeFormatSlotState()
         {
             // Sent without 0x80, so this is a set-form packet even though the item names a status.
-            data[0] = (CMD_UNIVERSAL_FUNCTION_COMMON);
-            data[1] = (CMD_UNIVERSAL_FUNCTION_COMMON_QUADVIEW_MODE_FORMAT_SLOT_STATUS);
+            data[0] = CMD_UNIVERSAL_FUNCTION_COMMON;
+            data[1] = CMD_UNIVERSAL_FUNCTION_COMMON_QUADVIEW_MODE_FORMAT_SLOT_STATUS;
             length = 2;
         }
 
         public void universalFunctionCanTransit2KHdZoomMode()
         {
-            data[0] = (CMD_UNIVERSAL_FUNCTION_COMMON);
-            data[1] = (CMD_UNIVERSAL_FUNCTION_COMMON_CAN_TRANSIT_2K_HD_ZOOM_MODE);
+            data[0] = CMD_UNIVERSAL_FUNCTION_COMMON;
+            data[1] = CMD_UNIVERSAL_FUNCTION_COMMON_CAN_TRANSIT_2K_HD_ZOOM_MODE;
             length = 2;
         }
 
@@ -1683,16 +1683,16 @@ namespace MonitorNetwork
         /// </summary>
         public void universalFunctionDisplayFunctionLowLatencyModeSet(Boolean lowLatencyMode)
         {
-            data[0] = (byte)(CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION);
-            data[1] = (CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION_LOW_LATENCY_MODE);
-            data[2] = (byte)LOW_LATENCY_TYPE_HDMI;
+            data[0] = CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION;
+            data[1] = CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION_LOW_LATENCY_MODE;
+            data[2] = LOW_LATENCY_TYPE_HDMI;
             if (lowLatencyMode)
             {
-                data[3] = (byte)LOW_LATENCY_MODE_ENABLE;
+                data[3] = LOW_LATENCY_MODE_ENABLE;
             }
             else
             {
-                data[3] = (byte)LOW_LATENCY_MODE_DISABLE;
+                data[3] = LOW_LATENCY_MODE_DISABLE;
             }
             length = 4;
         }
@@ -1700,48 +1700,48 @@ namespace MonitorNetwork
         public void universalFunctionDisplayFunctionLowLatencyModeSence()
         {
             // Sense form for the low latency mode: 0x21 | 0x80 = 0xA1, with no type byte.
-            data[0] = (byte)(CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION | 0x80);
-            data[1] = (byte)(CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION_LOW_LATENCY_MODE);
+            data[0] = CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION | 0x80;
+            data[1] = CMD_UNIVERSAL_FUNCTION_DISPLAYING_FUNCTION_LOW_LATENCY_MODE;
             length = 2;
         }
         //DISPLAY CONFIGURATON
         //COLOR CUSTOMIZING	
         public void colorCustomizingUserLutExecution()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_EXECUTION);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_EXECUTION;
             length = 2;
             return;
         }
 
         public void colorCustomizingUserLutSelect()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_SELECT);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_SELECT;
             length = 2;
             return;
         }
 
         public void colorCustomizingUserLutFileRegister()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USER_LUT_FILE_REGISTER);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USER_LUT_FILE_REGISTER;
             length = 2;
             return;
         }
 
         public void colorCustomizingUserLutFileDelete()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_FILE_DELETE);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_USET_LUT_FILE_DELETE;
             length = 2;
             return;
         }
 
         public void colorCustomizingColorGamutSelect()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_COLOR_GAMUT_SELECT);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_COLOR_GAMUT_SELECT;
             length = 2;
             return;
         }
@@ -1749,16 +1749,16 @@ namespace MonitorNetwork
         //COLOR CUSTOMIZING  ASC
         public void colorCustomizingAscAllParameter()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_ASC_ALL_PARAMETER);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_ASC_ALL_PARAMETER;
             length = 2;
             return;
         }
 
         public void colorCustomizingAscCdlProcess()
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_ASC_CDL_PROCESS);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_ASC_CDL_PROCESS;
             length = 2;
             return;
         }
@@ -1767,8 +1767,8 @@ namespace MonitorNetwork
         //COLOR CUSTOMIZING
         public void colorCustomizingColorTemp(Boolean isStatusSence, byte userPreset, byte colorTemp)
         {
-            data[0] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING);
-            data[1] = (byte)(CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_COLOR_TEMP);
+            data[0] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING;
+            data[1] = CMD_DISPLAY_CONFIGURATION_COLOR_CUSTOMIZING_COLOR_TEMP;
             data[2] = (byte)0x00;
             data[3] = (byte)0x00;
             data[4] = (byte)0x00;
@@ -1784,23 +1784,23 @@ namespace MonitorNetwork
             }
             else
             {
-                data[8] = (byte)colorTemp;
+                data[8] = colorTemp;
                 length = 9;
             }
         }
 
         public void copySystemPresetValueCopyExecution()
         {
-            data[0] = (byte)(CMD_COPY_SYSTEM);
-            data[1] = (byte)(CMD_COPY_SYSTEM_PRESET_VALUE_COPY_EXECUTION);
+            data[0] = CMD_COPY_SYSTEM;
+            data[1] = CMD_COPY_SYSTEM_PRESET_VALUE_COPY_EXECUTION;
             length = 2;
         }
 
         //COPY SYSTEM BACKUP 
         public void copySystemBackupSystemExecution(Boolean mode)
         {
-            data[0] = (byte)(CMD_COPY_SYSTEM);
-            data[1] = (byte)(CMD_COPY_BACKUP_SYSTEM_EXECUTION);
+            data[0] = CMD_COPY_SYSTEM;
+            data[1] = CMD_COPY_BACKUP_SYSTEM_EXECUTION;
             data[2] = (byte)(0x00);
             data[3] = (byte)(0x00);
             data[4] = (byte)(0x00);
@@ -1821,8 +1821,8 @@ namespace MonitorNetwork
         /// </summary>
         public void copySystemBackupSystemCreateBackupFileExecution()
         {
-            data[0] = (byte)(CMD_COPY_SYSTEM);
-            data[1] = (byte)(CMD_COPY_BACKUP_SYSTEM_CREATE_BACKUP_FILE_EXECUTION);
+            data[0] = CMD_COPY_SYSTEM;
+            data[1] = CMD_COPY_BACKUP_SYSTEM_CREATE_BACKUP_FILE_EXECUTION;
             data[2] = (byte)(0x00);
             data[3] = (byte)(0x00);
             data[4] = (byte)(0x00);
@@ -1835,8 +1835,8 @@ namespace MonitorNetwork
         /// </summary>
         public void copySystemBackupSystemLoadExecution()
         {
-            data[0] = (byte)(CMD_COPY_SYSTEM);
-            data[1] = (byte)(CMD_COPY_BACKUP_SYSTEM_LOAD_BACKUP_FILE_EXECUTION);
+            data[0] = CMD_COPY_SYSTEM;
+            data[1] = CMD_COPY_BACKUP_SYSTEM_LOAD_BACKUP_FILE_EXECUTION;
             data[2] = (byte)(0x00);
             data[3] = (byte)(0x00);
             data[4] = (byte)(0x00);
@@ -1849,38 +1849,38 @@ namespace MonitorNetwork
         {
             // Sent without 0x80, unlike the information and common status builders below, which
             // use the sense form.
-            data[0] = (byte)(CMD_PACKEGED_STATUS);
-            data[1] = (byte)(CMD_PACKEGED_STATUS_SYSTEM_CONFIGRATION_ON_SCREEN_SET_PACKAGED_STATUS);
+            data[0] = CMD_PACKEGED_STATUS;
+            data[1] = CMD_PACKEGED_STATUS_SYSTEM_CONFIGRATION_ON_SCREEN_SET_PACKAGED_STATUS;
             length = 2;
         }
 
         public void packagedStatusColorTemparatureAdjustmentSynchronizePackagedStatus()
         {
-            data[0] = (byte)(CMD_PACKEGED_STATUS);
-            data[1] = (byte)(CMD_PACKEGED_STATUS_COLOR_TEMPARATURE_ADJUSTMENT_SYNCHONIZE_PACKAGED_STATUS);
+            data[0] = CMD_PACKEGED_STATUS;
+            data[1] = CMD_PACKEGED_STATUS_COLOR_TEMPARATURE_ADJUSTMENT_SYNCHONIZE_PACKAGED_STATUS;
             length = 2;
         }
 
         public void packagedStatusInformationCommonPackagedStatus()
         {
             // Sense request: 0x60 | 0x80 = 0xE0.
-            data[0] = (byte)(CMD_PACKEGED_STATUS | 0x80);
-            data[1] = (byte)(CMD_PACKEGED_STATUS_INFORMATION_COMMON_PACKAGED_STATUS);
+            data[0] = CMD_PACKEGED_STATUS | 0x80;
+            data[1] = CMD_PACKEGED_STATUS_INFORMATION_COMMON_PACKAGED_STATUS;
             length = 2;
         }
 
         public void packagedStatusPackagedCommonStatus()
         {
-            data[0] = (byte)(CMD_PACKEGED_STATUS | 0x80);
-            data[1] = (byte)(CMD_PACKEGED_STATUS_PACKAGED_COMMON_STATUS);
+            data[0] = CMD_PACKEGED_STATUS | 0x80;
+            data[1] = CMD_PACKEGED_STATUS_PACKAGED_COMMON_STATUS;
             length = 2;
         }
 
         public void packagedStatusMainOperationConfigurationPackegedStatusSense()
         {
             // Sense request with a fixed third byte of 0xFF, giving a 3-byte packet.
-            data[0] = (byte)(CMD_PACKEGED_STATUS | 0x80);
-            data[1] = (byte)(CMD_PACKEGED_STATUS_MAIN_OPERATION_CONFIGURATION_PACKAGED_STATUS_SENSE);
+            data[0] = CMD_PACKEGED_STATUS | 0x80;
+            data[1] = CMD_PACKEGED_STATUS_MAIN_OPERATION_CONFIGURATION_PACKAGED_STATUS_SENSE;
             data[2] = (byte)(0xFF);
             length = 3;
         }

@@ -126,7 +126,7 @@ namespace MonitorNetwork
                 UInt32 bn = 0;
                 for (UInt32 i = INDEX_SERIALNO; i < INDEX_POWER_STATUS; i++)
                 {
-                    bn = (UInt32)(bn << 8); 
+                    bn = bn << 8;
                     bn |= this.packet[i];
                 }
                 return bn.ToString();
