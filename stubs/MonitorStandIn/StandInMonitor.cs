@@ -1,7 +1,7 @@
 // Stand-in for the networked video monitor that MonitorNetwork commands; it is not the device.
 // On one address it answers SDCP over TCP 53484, takes VMC broadcasts on UDP 53484 and announces
-// itself by SDAP to UDP 53862, reading the bytes by the layout of shared/design.md and answering
-// from what it was sent, so every job of the library runs on one machine.
+// itself by SDAP to UDP 53862, reading the bytes in the layout SdcpPacket and SdapPacket use and
+// answering from what it was sent, so everything the library does runs on one machine.
 // Start: dotnet run --project stubs/MonitorStandIn [address]   (127.0.0.1 by default)
 using System;
 using System.Collections.Generic;

@@ -9,14 +9,14 @@ using Xunit;
 
 namespace MonitorNetwork.Tests
 {
-    // Every job against the stand-in monitor on 127.0.0.1.
-    public class JobTests : IDisposable
+    // The SDCP connection and each kind of command against the stand-in monitor on 127.0.0.1.
+    public class MonitorTests : IDisposable
     {
         private readonly StandInMonitor monitor = new StandInMonitor("127.0.0.1");
         private SdcpTcp tcp = new SdcpTcp();
         private SdcpPacket pk = new SdcpPacket();
 
-        public JobTests()
+        public MonitorTests()
         {
             monitor.start();
             Assert.True(tcp.openTarget("127.0.0.1"));
